@@ -1,0 +1,15 @@
+namespace Pulse.Apps.Tasks
+{
+    public enum TaskResultCode
+    {
+        None,
+
+        Failed,
+
+        Incomplete,
+
+        Complete,
+
+        Passed
+    }
+}
