@@ -128,7 +128,9 @@ namespace Pulse.Apps.Tasks
             if (row == null || task.Id != row.TaskId)
                 return null;
 
-            return TaskAssignment.CreateFrom(row);
+            TaskAssignment assignment = TaskAssignment.CreateFrom(row);
+            assignment.Task = task;
+            return assignment;
         }
 
         public void CreateResult(Task task, TaskResult result)

@@ -42,7 +42,16 @@ namespace SqlServer
 
             _listener = new TcpListener(IPAddress.Loopback, port);
             _listener.Start();
-            new Thread(() => { while (true) { TcpClient client = _listener.AcceptTcpClient(); new Thread(() => serve(client)) { IsBackground = true }.Start(); } }) { IsBackground = true }.Start();
+            new Thread(accept) { IsBackground = true }.Start();
+        }
+
+        void accept()
+        {
+            while (true)
+            {
+                TcpClient client = _listener.AcceptTcpClient();
+                new Thread(() => serve(client)) { IsBackground = true }.Start();
+            }
         }
 
         void serve(TcpClient client)

@@ -22,5 +22,25 @@ namespace Pulse.Apps.Tasks.Tests
             var exception = Assert.Throws<DatabaseException>(() => store.GetTask(Guid.NewGuid()));
             Assert.IsType<SqlException>(exception.InnerException);
         }
+
+        [Fact]
+        public void DuplicateTaskIdThrowsDuplicateKeyException()
+        {
+            TaskStore store = StandIn.Open();
+            Task task = store.Create(Guid.NewGuid(), "A", null);
+
+            var exception = Assert.Throws<DuplicateKeyException>(() => store.Create(task, null));
+            Assert.Equal(2627, ((SqlException)exception.InnerException).Number);
+        }
+
+        [Fact]
+        public void AssignmentOfMissingTaskThrowsDatabaseException()
+        {
+            TaskStore store = StandIn.Open();
+            var missing = new Task { Id = Guid.NewGuid() };
+
+            var exception = Assert.Throws<DatabaseException>(() => store.Assign(missing, Guid.NewGuid(), 0));
+            Assert.Equal(547, ((SqlException)exception.InnerException).Number);
+        }
     }
 }

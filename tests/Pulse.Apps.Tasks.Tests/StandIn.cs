@@ -12,6 +12,7 @@ namespace Pulse.Apps.Tasks.Tests
     static class StandIn
     {
         static readonly TdsServer Server = new TdsServer("Tasks.sql", 0);
+        public static readonly DateTime Start = new DateTime(2026, 12, 1, 9, 0, 0);
 
         public static TaskStore Open()
         {
@@ -23,6 +24,21 @@ namespace Pulse.Apps.Tasks.Tests
             var task = new Task(Guid.NewGuid(), projectId, name, "About " + name, CompletionOrder.InOrder, CompletionType.Manual, null, 0);
             store.Create(task, insertAfter);
             return task;
+        }
+
+        public static TaskAssignment Assign(this TaskStore store, Task task, Guid accountId, int minute)
+        {
+            var assignment = new TaskAssignment(Guid.NewGuid(), accountId, Guid.NewGuid(), AssignmentStatus.Assigned, Start.AddMinutes(minute), null, null);
+            task.Assignments.Add(assignment);
+            store.CreateAssignment(assignment);
+            return assignment;
+        }
+
+        public static TaskResult AddResult(this TaskStore store, Task task, Guid accountId, TaskResultCode code, int? percent, int minute)
+        {
+            var result = new TaskResult(Guid.NewGuid(), accountId, percent, code, Start.AddMinutes(minute), task.Id);
+            store.CreateResult(task, result);
+            return result;
         }
 
         public static string Names(this IEnumerable<Task> tasks)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
-using Neudesic.Data;
 using Xunit;
 
 namespace Pulse.Apps.Tasks.Tests
@@ -87,24 +86,24 @@ namespace Pulse.Apps.Tasks.Tests
         }
 
         [Fact]
-        public void DeleteRemovesTheTask()
+        public void DeleteRemovesTheTaskWithItsAssignmentsAndResults()
         {
             Task a = _store.Create(_project, "A", null);
-            _store.Create(_project, "B", a);
+            Task b = _store.Create(_project, "B", a);
+            var account = Guid.NewGuid();
+            TaskAssignment assignment = _store.Assign(a, account, 0);
+            _store.Assign(b, account, 0);
+            _store.AddResult(a, account, TaskResultCode.Passed, 100, 1);
+            _store.AddResult(b, account, TaskResultCode.Passed, 100, 1);
 
             _store.Delete(a);
 
             Assert.Null(_store.GetTask(a.Id));
+            Assert.Null(_store.GetAssignment(a, assignment.Id));
+            Assert.Empty(_store.ListTaskResults(a));
             Assert.Equal("B", _store.ListTasksByProject(_project).Names());
-        }
-
-        [Fact]
-        public void DuplicateTaskIdThrowsDuplicateKeyException()
-        {
-            Task a = _store.Create(_project, "A", null);
-
-            var exception = Assert.Throws<DuplicateKeyException>(() => _store.Create(a, null));
-            Assert.Equal(2627, ((System.Data.SqlClient.SqlException)exception.InnerException).Number);
+            Assert.Single(_store.GetTask(b.Id).Assignments);
+            Assert.Single(_store.ListTaskResults(b));
         }
 
         [Fact]
