@@ -139,7 +139,8 @@ namespace SqlServer
         }
 
         /// <summary>
-        /// Runs one RPC request: the named procedure's body with every parameter bound by name.
+        /// Runs one RPC request: the named procedure's body with every parameter bound by name. A parameter sent as default
+        /// (a null value) stays unbound: the procedures declare no defaults, so the call fails, as SQL Server's does (201).
         /// </summary>
         byte[] call(byte[] message)
         {
@@ -151,8 +152,10 @@ namespace SqlServer
             while (reader.BaseStream.Position < message.Length)
             {
                 string parameter = Encoding.Unicode.GetString(reader.ReadBytes(reader.ReadByte() * 2));
-                reader.ReadByte();
-                parameters.Add(new SqliteParameter(parameter, readValue(reader) ?? DBNull.Value));
+                byte status = reader.ReadByte();
+                object value = readValue(reader);
+                if ((status & 0x02) == 0)
+                    parameters.Add(new SqliteParameter(parameter, value ?? DBNull.Value));
             }
 
             var response = new MemoryStream();
@@ -180,6 +183,11 @@ namespace SqlServer
                     response.SetLength(0);
                     int code = exception.SqliteExtendedErrorCode;
                     error(writer, code == 1555 || code == 2067 ? 2627 : code == 787 ? 547 : exception.SqliteErrorCode, exception.Message);
+                }
+                catch (InvalidOperationException exception)
+                {
+                    response.SetLength(0);
+                    error(writer, 201, exception.Message);
                 }
             }
             return response.ToArray();

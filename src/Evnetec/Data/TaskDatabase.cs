@@ -405,7 +405,7 @@ namespace Pulse.Apps.Tasks.Data
                     {
                         command.CommandType = CommandType.StoredProcedure;
                         command.Parameters.AddWithValue("@ProjectId", projectId);
-                        command.Parameters.AddWithValue("@AfterTaskId", afterTaskId);
+                        command.Parameters.AddWithValue("@AfterTaskId", afterTaskId ?? (object)DBNull.Value);
 
                         using (var reader = command.ExecuteReader())
                         {

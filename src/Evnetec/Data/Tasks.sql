@@ -33,7 +33,7 @@ CREATE TABLE TaskResult (
 GO
 -- A project's tasks are ordered by Position, from 1; gaps may stay.
 CREATE PROCEDURE App_Task_Create
-    @Id uniqueidentifier, @ProjectId uniqueidentifier, @AfterTaskId uniqueidentifier = NULL,
+    @Id uniqueidentifier, @ProjectId uniqueidentifier, @AfterTaskId uniqueidentifier,
     @Title nvarchar(256), @Description nvarchar(4000), @CompletionOrder int, @CompletionType int,
     @FileId uniqueidentifier, @Indent int
 AS
@@ -43,7 +43,7 @@ AS
     SELECT @Id, @ProjectId, COALESCE(MAX(Position), 0) + 1, @Title, @Description, @CompletionOrder, @CompletionType, @FileId, @Indent
     FROM Task WHERE Id = @AfterTaskId;
 GO
-CREATE PROCEDURE App_Task_Move_After @TaskId uniqueidentifier, @AfterTaskId uniqueidentifier = NULL
+CREATE PROCEDURE App_Task_Move_After @TaskId uniqueidentifier, @AfterTaskId uniqueidentifier
 AS
     UPDATE Task SET Position = Position + 1
     WHERE ProjectId = (SELECT ProjectId FROM Task WHERE Id = @TaskId)
@@ -68,7 +68,7 @@ AS
     SELECT Id, ProjectId, Title, Description, CompletionOrder, CompletionType, FileId, Indent
     FROM Task WHERE Id = @Id;
 GO
-CREATE PROCEDURE App_Task_List_ByProjectId @ProjectId uniqueidentifier, @AfterTaskId uniqueidentifier = NULL
+CREATE PROCEDURE App_Task_List_ByProjectId @ProjectId uniqueidentifier, @AfterTaskId uniqueidentifier
 AS
     SELECT Id, ProjectId, Title, Description, CompletionOrder, CompletionType, FileId, Indent
     FROM Task
