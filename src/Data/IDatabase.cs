@@ -24,9 +24,9 @@ namespace Pulse.Apps.Tasks.Data
         
         void CreateTaskResult(TaskResultRow result);
         
-        List<TaskResultRow> ListTaskResults(Guid taskStepId);
+        List<TaskResultRow> ListTaskResults(Guid taskId);
 
-        List<TaskResultRow> ListTaskResults(Guid taskStepId, Guid accountId);
+        List<TaskResultRow> ListTaskResults(Guid taskId, Guid accountId);
 
         TaskResultRow GetBestTaskResult(Guid taskId, Guid accountId);
 
