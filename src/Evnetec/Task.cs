@@ -48,8 +48,7 @@ namespace Pulse.Apps.Tasks
             if (taskRow == null)
                 return null;
 
-            Task task = new Task(taskRow.Id, taskRow.ProjectId, taskRow.Name, taskRow.Description, (CompletionOrder)taskRow.CompletionOrder, (CompletionType)taskRow.CompletionType, taskRow.FileId, taskRow.Indent);
-            return task;
+            return new Task(taskRow.Id, taskRow.ProjectId, taskRow.Name, taskRow.Description, (CompletionOrder)taskRow.CompletionOrder, (CompletionType)taskRow.CompletionType, taskRow.FileId, taskRow.Indent);
         }
     }
 

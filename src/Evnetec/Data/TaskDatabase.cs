@@ -273,8 +273,8 @@ namespace Pulse.Apps.Tasks.Data
                         command.Parameters.AddWithValue("@AssignedToAccountId", assignment.AssignedToAccount);
                         command.Parameters.AddWithValue("@Status", assignment.Status);
                         command.Parameters.AddWithValue("@TaskId", assignment.TaskId);
-                        command.Parameters.AddWithValue("@DueUtc", assignment.DueUtc.HasValue ? (object)assignment.DueUtc : (object)DBNull.Value);
-                        command.Parameters.AddWithValue("@CompletedUtc", assignment.CompletedUtc.HasValue ? (object)assignment.CompletedUtc : (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@DueUtc", assignment.DueUtc.HasValue ? assignment.DueUtc : (object)DBNull.Value);
+                        command.Parameters.AddWithValue("@CompletedUtc", assignment.CompletedUtc.HasValue ? assignment.CompletedUtc : (object)DBNull.Value);
                         command.Parameters.AddWithValue("@AssignedUtc", assignment.AssignedUtc);
 
                         command.ExecuteNonQuery();
