@@ -71,8 +71,8 @@ namespace Pulse.Apps.Tasks
         {
             List<TaskResult> list = new List<TaskResult>();
 
-            List<TaskResultRow> taskList = _database.ListTaskResults(task.Id);
-            foreach (TaskResultRow row in taskList)
+            List<TaskResultRow> resultList = _database.ListTaskResults(task.Id);
+            foreach (TaskResultRow row in resultList)
             {
                 list.Add(TaskResult.CreateFrom(row));
             }
@@ -84,8 +84,8 @@ namespace Pulse.Apps.Tasks
         {
             List<TaskResult> list = new List<TaskResult>();
 
-            List<TaskResultRow> taskList = _database.ListTaskResults(task.Id, accountId);
-            foreach (TaskResultRow row in taskList)
+            List<TaskResultRow> resultList = _database.ListTaskResults(task.Id, accountId);
+            foreach (TaskResultRow row in resultList)
             {
                 list.Add(TaskResult.CreateFrom(row));
             }
